@@ -181,7 +181,7 @@ public class Plugin : BepInEx.BaseUnityPlugin
                 lookPosition.x -= 4f * Mathf.Sign(drawPositions0.x - drawPositions1.x) * self.player.sleepCurlUp;
             }
             var unitVec = RWCustom.Custom.DirVec(drawPositions1, drawPositions0);
-            Vector2 perVec = RWCustom.Custom.PerpendicularVector(unitVec);
+            Vector2 perVec = -RWCustom.Custom.PerpendicularVector(unitVec);
             for (var i = 0; i < _feathers; i++)
             {
                 ref var feather = ref birdData.feathers[i];

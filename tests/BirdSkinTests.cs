@@ -240,4 +240,17 @@ public class BirdSkinTests
         Assert.True(BeakOpening(sLeaser) < 0.1f);
         Assert.All(sLeaser.sprites[Feathers..Eyes], feather => Assert.True(Vector2.Distance(Tip(feather), player.mainBodyChunk.pos) < 0.01f));
     }
+
+    [Fact]
+    public void EachFeatherRunsOutFromItsOwnSideOfTheBody()
+    {
+        var (player, graphics, sLeaser) = Make();
+        Tick(graphics, sLeaser, 60);
+
+        var axis = player.mainBodyChunk.pos.x;
+        foreach (var feather in sLeaser.sprites[Feathers..Eyes].Where(feather => Math.Abs(feather.x - axis) > 0.01f))
+        {
+            Assert.Equal(Math.Sign(feather.x - axis), Math.Sign(Tip(feather).x - axis));
+        }
+    }
 }
