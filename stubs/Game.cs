@@ -42,8 +42,6 @@ public class SlugcatStats
             this.value = value;
             this.color = color;
         }
-
-        public override string ToString() => value;
     }
 }
 

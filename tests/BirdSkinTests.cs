@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Birdlike;
 using JollyCoop;
 using Menu.Remix.MixedUI;
 using MoreSlugcats;
