@@ -447,7 +447,7 @@ public class Plugin : BepInEx.BaseUnityPlugin
                 // A zero end means the physics has not run yet, so the rest shape is used.
                 if (otherEnd == default)
                 {
-                    otherEnd = feather.localEndPos;
+                    otherEnd = feather.localEndPos - feather.localPos;
                     otherEnd = headUpVec * otherEnd.x + unitVec * otherEnd.y + offset;
                 }
                 s.SetPosition(offset - camPos);

@@ -244,7 +244,14 @@ public class BirdSkinTests
     public void EachFeatherRunsOutFromItsOwnSideOfTheBody()
     {
         var (player, graphics, sLeaser) = Make();
-        Tick(graphics, sLeaser, 60);
+        graphics.DrawSprites(sLeaser, _rCam, 1f, Vector2.zero);
+        var firstFrame = sLeaser.sprites[Feathers..Eyes].Select(Tip).ToArray();
+        Tick(graphics, sLeaser, 1);
+        for (var i = 0; i < firstFrame.Length; i++)
+        {
+            Assert.True(Vector2.Distance(firstFrame[i], Tip(sLeaser.sprites[Feathers + i])) < 0.01f, $"feather {i} is drawn before the first tick in the rest shape that Update gives it");
+        }
+        Tick(graphics, sLeaser, 59);
 
         var axis = player.mainBodyChunk.pos.x;
         foreach (var feather in sLeaser.sprites[Feathers..Eyes].Where(feather => Math.Abs(feather.x - axis) > 0.01f))
