@@ -1,7 +1,5 @@
 using System;
-using System.Linq;
 
-using static Birdlike.Plugin;
 using UnityEngine;
 using System.Runtime.CompilerServices;
 
