@@ -340,9 +340,9 @@ public class Plugin : BepInEx.BaseUnityPlugin
         if (_featheredData.TryGetValue(self, out var birdData))
         {
             var settings = birdData.settings;
-            var num = Mathf.Lerp(birdData.lastBeakFlip, birdData.beakFlip, timeStacker);
-            var num2 = Mathf.Lerp(birdData.lastBeakOpen, birdData.beakOpen, timeStacker);
-            var flag = self.player.tongue != null && (self.player.tongue.Free || self.player.tongue.Attached);
+            var flip = Mathf.Lerp(birdData.lastBeakFlip, birdData.beakFlip, timeStacker);
+            var beakOpen = Mathf.Lerp(birdData.lastBeakOpen, birdData.beakOpen, timeStacker);
+            var tongueOut = self.player.tongue != null && (self.player.tongue.Free || self.player.tongue.Attached);
 
             // Sprite 9 is hidden and replaced by the bird eyes and beak.
             sLeaser.sprites[9].isVisible = false;
@@ -362,41 +362,41 @@ public class Plugin : BepInEx.BaseUnityPlugin
 
             // The breathing and curl-up offsets repeat Update's math with interpolated values so
             // the head matches the body between frames.
-            var num3 = 0.5f + 0.5f * Mathf.Sin(Mathf.Lerp(self.lastBreath, self.breath, timeStacker) * Mathf.PI * 2f);
-            var a = Vector2.Lerp(self.drawPositions[0, 1], self.drawPositions[0, 0], timeStacker);
-            var a2 = Vector2.Lerp(self.drawPositions[1, 1], self.drawPositions[1, 0], timeStacker);
-            var vector = Vector2.Lerp(self.head.lastPos, self.head.pos, timeStacker);
-            var amt = Vector2.Lerp(self.lastLookDir, self.lookDirection, timeStacker) * 3f * (1f - self.player.sleepCurlUp);
+            var breathCycle = 0.5f + 0.5f * Mathf.Sin(Mathf.Lerp(self.lastBreath, self.breath, timeStacker) * Mathf.PI * 2f);
+            var drawPositions0 = Vector2.Lerp(self.drawPositions[0, 1], self.drawPositions[0, 0], timeStacker);
+            var drawPositions1 = Vector2.Lerp(self.drawPositions[1, 1], self.drawPositions[1, 0], timeStacker);
+            var headPosition = Vector2.Lerp(self.head.lastPos, self.head.pos, timeStacker);
+            var lookPosition = Vector2.Lerp(self.lastLookDir, self.lookDirection, timeStacker) * 3f * (1f - self.player.sleepCurlUp);
             if (self.player.aerobicLevel > 0.5f)
             {
-                a += RWCustom.Custom.DirVec(a2, a) * Mathf.Lerp(-1f, 1f, num3) * Mathf.InverseLerp(0.5f, 1f, self.player.aerobicLevel) * 0.5f;
-                vector -= RWCustom.Custom.DirVec(a2, a) * Mathf.Lerp(-1f, 1f, num3) * Mathf.Pow(Mathf.InverseLerp(0.5f, 1f, self.player.aerobicLevel), 1.5f) * 0.75f;
+                drawPositions0 += RWCustom.Custom.DirVec(drawPositions1, drawPositions0) * Mathf.Lerp(-1f, 1f, breathCycle) * Mathf.InverseLerp(0.5f, 1f, self.player.aerobicLevel) * 0.5f;
+                headPosition -= RWCustom.Custom.DirVec(drawPositions1, drawPositions0) * Mathf.Lerp(-1f, 1f, breathCycle) * Mathf.Pow(Mathf.InverseLerp(0.5f, 1f, self.player.aerobicLevel), 1.5f) * 0.75f;
             }
             if (self.player.sleepCurlUp > 0f)
             {
-                vector.y += 1f * self.player.sleepCurlUp;
-                vector.x += Mathf.Sign(a.x - a2.x) * 2f * self.player.sleepCurlUp;
-                amt.y -= 2f * self.player.sleepCurlUp;
-                amt.x -= 4f * Mathf.Sign(a.x - a2.x) * self.player.sleepCurlUp;
+                headPosition.y += 1f * self.player.sleepCurlUp;
+                headPosition.x += Mathf.Sign(drawPositions0.x - drawPositions1.x) * 2f * self.player.sleepCurlUp;
+                lookPosition.y -= 2f * self.player.sleepCurlUp;
+                lookPosition.x -= 4f * Mathf.Sign(drawPositions0.x - drawPositions1.x) * self.player.sleepCurlUp;
             }
-            var f = RWCustom.Custom.AimFromOneVectorToAnother(Vector2.Lerp(a2, a, 0.5f), vector);
+            var headAngle = RWCustom.Custom.AimFromOneVectorToAnother(Vector2.Lerp(drawPositions1, drawPositions0, 0.5f), headPosition);
             var firstEye = FindSprite(sLeaser, _firstEye);
-            var unitVec = RWCustom.Custom.DirVec(a2, a);
+            var unitVec = RWCustom.Custom.DirVec(drawPositions1, drawPositions0);
             var headUpVec = -RWCustom.Custom.PerpendicularVector(unitVec);
             Vector2 headForwardVec = unitVec, headFacingVec = headUpVec;
             // Crawling with the head level with the hips swaps head axes so the face looks along
             // the body, forced to face sideways.
-            if (self.player.bodyMode == Player.BodyModeIndex.Crawl && Mathf.Abs(a2.y - vector.y) < 15f)
+            if (self.player.bodyMode == Player.BodyModeIndex.Crawl && Mathf.Abs(drawPositions1.y - headPosition.y) < 15f)
             {
                 headForwardVec = headUpVec;
                 headFacingVec = unitVec;
                 if (headForwardVec.y < 0f)
                     headForwardVec *= -1f;
-                num = 1f;
+                flip = 1f;
             }
             else if (self.player.bodyMode == Player.BodyModeIndex.CorridorClimb)
             {
-                num = 1f;
+                flip = 1f;
             }
             var upDownAngle = Vector2.Angle(Vector2.up, headFacingVec);
             // Near-horizontal facing snaps toward the nearest axis: full blend within 15 degrees,
@@ -408,7 +408,7 @@ public class Plugin : BepInEx.BaseUnityPlugin
                 headFacingVec = Vector3.Slerp(headFacingVec, new(Mathf.Sign(headFacingVec.x), 0), slerp);
                 headForwardVec = Vector3.Slerp(headForwardVec, new(0, Mathf.Sign(headForwardVec.y)), slerp);
             }
-            var num5 = 7f;
+            var ringSize = 7f;
             var eyesize = new Vector2(5.5f, 5.5f);
             if (self.blink > 0)
             {
@@ -416,23 +416,23 @@ public class Plugin : BepInEx.BaseUnityPlugin
             }
             for (var i = 0; i < 2; i++)
             {
-                var num6 = (i == 0) ? (-1f) : 1f;
-                // num is the smoothed flip; eyes squeeze toward each other to 0.75 spread when
+                var side = (i == 0) ? (-1f) : 1f;
+                // flip is the smoothed flip direction; eyes squeeze toward each other to 0.75 spread when
                 // seen from the side.
-                num6 *= Mathf.Sign(num) * (1f - 0.25f * Mathf.Abs(num));
-                var unitVec2 = vector + headForwardVec * 3f + headFacingVec * 7f * num6 - camPos;
-                sLeaser.sprites[firstEye + i * 3].scale = num5 / 20f;
-                sLeaser.sprites[firstEye + i * 3].SetPosition(unitVec2);
+                side *= Mathf.Sign(flip) * (1f - 0.25f * Mathf.Abs(flip));
+                var eyePos = headPosition + headForwardVec * 3f + headFacingVec * 7f * side - camPos;
+                sLeaser.sprites[firstEye + i * 3].scale = ringSize / 20f;
+                sLeaser.sprites[firstEye + i * 3].SetPosition(eyePos);
                 sLeaser.sprites[firstEye + i * 3 + 1].scaleX = eyesize.x / 20f;
                 sLeaser.sprites[firstEye + i * 3 + 1].scaleY = eyesize.y / 20f;
-                sLeaser.sprites[firstEye + i * 3 + 1].SetPosition(unitVec2 - headForwardVec * (self.blink > 0 ? 2 : 0));
+                sLeaser.sprites[firstEye + i * 3 + 1].SetPosition(eyePos - headForwardVec * (self.blink > 0 ? 2 : 0));
                 // Whites are snapped to half-pixel centres to keep the small circle crisp.
                 sLeaser.sprites[firstEye + i * 3 + 1].x = Mathf.Floor(sLeaser.sprites[firstEye + i * 3 + 1].x) + 0.5f;
                 sLeaser.sprites[firstEye + i * 3 + 1].y = Mathf.Floor(sLeaser.sprites[firstEye + i * 3 + 1].y) + 0.5f;
                 sLeaser.sprites[firstEye + i * 3 + 2].scale = 0.175f;
                 sLeaser.sprites[firstEye + i * 3 + 2].isVisible = self.blink <= 0;
-                sLeaser.sprites[firstEye + i * 3 + 2].SetPosition(unitVec2 + Vector2.ClampMagnitude(amt, 1f) * 0.75f);
-                sLeaser.sprites[firstEye + i * 3 + 1].rotation = self.player.Consious ? 0 : f;
+                sLeaser.sprites[firstEye + i * 3 + 2].SetPosition(eyePos + Vector2.ClampMagnitude(lookPosition, 1f) * 0.75f);
+                sLeaser.sprites[firstEye + i * 3 + 1].rotation = self.player.Consious ? 0 : headAngle;
             }
 
             var firstFeather = FindSprite(sLeaser, _firstFeather);
@@ -440,7 +440,7 @@ public class Plugin : BepInEx.BaseUnityPlugin
             {
                 var s = sLeaser.sprites[firstFeather + i];
                 ref var feather = ref birdData.feathers[i];
-                var offset = headUpVec * feather.localPos.x + unitVec * feather.localPos.y / 17f * Vector2.Distance(a2, a) + a2;
+                var offset = headUpVec * feather.localPos.x + unitVec * feather.localPos.y / 17f * Vector2.Distance(drawPositions1, drawPositions0) + drawPositions1;
                 var otherEnd = Vector2.Lerp(feather.lastEndPos, feather.endPos, timeStacker);
                 // A zero end means the physics has not run yet, so the rest shape is used.
                 if (otherEnd == default)
@@ -458,33 +458,33 @@ public class Plugin : BepInEx.BaseUnityPlugin
             var beak = sLeaser.sprites[firstBeak] as TriangleMesh;
             var beakBottom = sLeaser.sprites[firstBeak + 1] as TriangleMesh;
             var beakVec = headFacingVec;
-            if (flag)
+            if (tongueOut)
             {
-                var vec = Vector2.Lerp(self.player.tongue.lastPos, self.player.tongue.pos, timeStacker) - vector;
+                var vec = Vector2.Lerp(self.player.tongue.lastPos, self.player.tongue.pos, timeStacker) - headPosition;
                 beakVec = vec.normalized;
-                num = 1f;
+                flip = 1f;
             }
             else if (self.player.bodyMode == Player.BodyModeIndex.CorridorClimb)
             {
                 beakVec = headForwardVec;
-                num2 = 0f;
+                beakOpen = 0f;
             }
             // The beak points along the face or tongue, with look direction added, and never
             // longer than 20 units.
-            beakVec = Vector2.ClampMagnitude(beakVec * num * 20f + amt * 2f, 20f);
-            // 57.29578 is degrees per radian; beak opening 8 gives about 22.9 degrees, split as ±y
-            // between upper and lower halves.
-            var y = 57.29578f * num2 / 20f;
+            beakVec = Vector2.ClampMagnitude(beakVec * flip * 20f + lookPosition * 2f, 20f);
+            // 57.29578 is degrees per radian; beak opening 8 gives about 22.9 degrees, split as
+            // ±beakAngle between upper and lower halves.
+            var beakAngle = 57.29578f * beakOpen / 20f;
             beak.SetPosition(-camPos);
-            beak.MoveVertice(0, vector + headForwardVec * 6f);
-            beak.MoveVertice(1, vector - headFacingVec * 4f);
-            beak.MoveVertice(2, vector + headFacingVec * 4f);
-            beak.MoveVertice(3, vector + RWCustom.Custom.RotateAroundOrigo(beakVec, -y * num));
+            beak.MoveVertice(0, headPosition + headForwardVec * 6f);
+            beak.MoveVertice(1, headPosition - headFacingVec * 4f);
+            beak.MoveVertice(2, headPosition + headFacingVec * 4f);
+            beak.MoveVertice(3, headPosition + RWCustom.Custom.RotateAroundOrigo(beakVec, -beakAngle * flip));
             beakBottom.SetPosition(-camPos);
-            beakBottom.MoveVertice(0, vector - headForwardVec * 6f);
-            beakBottom.MoveVertice(1, vector - headFacingVec * 4f);
-            beakBottom.MoveVertice(2, vector + headFacingVec * 4f);
-            beakBottom.MoveVertice(3, vector + RWCustom.Custom.RotateAroundOrigo(beakVec, y * num));
+            beakBottom.MoveVertice(0, headPosition - headForwardVec * 6f);
+            beakBottom.MoveVertice(1, headPosition - headFacingVec * 4f);
+            beakBottom.MoveVertice(2, headPosition + headFacingVec * 4f);
+            beakBottom.MoveVertice(3, headPosition + RWCustom.Custom.RotateAroundOrigo(beakVec, beakAngle * flip));
         }
     }
 
