@@ -472,9 +472,9 @@ public class Plugin : BepInEx.BaseUnityPlugin
             // The beak points along the face or tongue, with look direction added, and never
             // longer than 20 units.
             beakVec = Vector2.ClampMagnitude(beakVec * flip * 20f + lookPosition * 2f, 20f);
-            // 57.29578 is degrees per radian; beak opening 8 gives about 22.9 degrees, split as
-            // ±beakAngle between upper and lower halves.
-            var beakAngle = 57.29578f * beakOpen / 20f;
+            // Beak opening 8 gives about 22.9 degrees, split as ±beakAngle between upper and lower
+            // halves.
+            var beakAngle = Mathf.Rad2Deg * beakOpen / 20f;
             beak.SetPosition(-camPos);
             beak.MoveVertice(0, headPosition + headForwardVec * 6f);
             beak.MoveVertice(1, headPosition - headFacingVec * 4f);

@@ -75,6 +75,7 @@ namespace UnityEngine
     public static class Mathf
     {
         public const float PI = (float)Math.PI;
+        public const float Rad2Deg = 57.29578f;
 
         internal static float Clamp01(float t) => t < 0f ? 0f : t > 1f ? 1f : t;
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
