@@ -417,7 +417,7 @@ public class Plugin : BepInEx.BaseUnityPlugin
             for (var i = 0; i < 2; i++)
             {
                 var side = (i == 0) ? (-1f) : 1f;
-                // flip is the smoothed flip direction; eyes squeeze toward each other to 0.75 spread when
+                // flip is the smoothed facing; eyes squeeze toward each other to 0.75 spread when
                 // seen from the side.
                 side *= Mathf.Sign(flip) * (1f - 0.25f * Mathf.Abs(flip));
                 var eyePos = headPosition + headForwardVec * 3f + headFacingVec * 7f * side - camPos;
